@@ -253,10 +253,9 @@ namespace DX100Interface
                 {
                     case 0:
                     case 1:
-                        // Reads the coil bytes as a host-order 32-bit value, so iDat must hold at
-                        // least four bytes, and only the low 16 bits reach do_arr. Assigning
+                        // Reads the two coil bytes as a host-order 16-bit value. Assigning
                         // do_val also refreshes do_arr.
-                        ux = BitConverter.ToUInt32(dxif.comm.iDat, 0);
+                        ux = BitConverter.ToUInt16(dxif.comm.iDat, 0);
                         do_val = ux;
                         break;
                     case 2:
@@ -293,11 +292,11 @@ namespace DX100Interface
             switch (dxif.comm.protocol)
             {
                 case 0:
-                    dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, 2, buffer);
+                    dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, NUM_DO, buffer);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
                 case 1:
-                    dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, 2, buffer);
+                    dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, NUM_DO, buffer);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
                 case 2:
