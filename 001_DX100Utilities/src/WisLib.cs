@@ -250,7 +250,7 @@ namespace DX100Utilities
                 if (d_pos != -1)
                     version[3] = 'D';
 
-                string[] splityy = strVer.Split('.');
+                string[] splityy = strVer.Replace("D", "").Split('.');
 
                 // One part is read per dot plus one. More than three dots would write past the
                 // four-slot array, and each part must parse as Int16.
