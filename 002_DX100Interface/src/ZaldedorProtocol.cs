@@ -70,10 +70,11 @@ namespace DX100Interface
             if (st == ST_NG) return ST_NG;
             if (st != ST_OK) return -1;
             if (rx.Length == 6) return ST_OK;
-            string text = Encoding.ASCII.GetString(payload(rx));
+            byte[] pay = payload(rx);
+            string text = Encoding.ASCII.GetString(pay);
             if (text.Length < 2 || bccOf(text.Substring(0, text.Length - 2)) != text.Substring(text.Length - 2))
                 return 0;
-            data = payload(rx);
+            data = pay;
             return 1;
         }
     }
