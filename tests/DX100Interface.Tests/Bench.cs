@@ -18,7 +18,12 @@ sealed class Bench : IDisposable
     public readonly DX100Device Device;
     readonly Process socat;
 
-    public Bench(int protocol, string model, uint inputs = 0, int station = 1, int timeout = 1000, bool fullSetPort = false)
+    // The tests wait on pool threads while serial events and timers need pool threads too; without
+    // enough of them ready a reply can be raised only after the response timeout, which is also left
+    // at the library's default of 3000 ms for a loaded machine.
+    static Bench() => ThreadPool.SetMinThreads(32, 32);
+
+    public Bench(int protocol, string model, uint inputs = 0, int station = 1, int timeout = 3000, bool fullSetPort = false)
     {
         string id = Environment.ProcessId + "-" + Interlocked.Increment(ref seq);
         App = "/tmp/dx100t-app-" + id;
@@ -43,7 +48,7 @@ sealed class Bench : IDisposable
         var done = new ManualResetEventSlim();
         clsReport rep = null;
         job(r => { rep = r; done.Set(); });
-        Assert.True(done.Wait(5000), "no report");
+        Assert.True(done.Wait(10000), "no report");
         return (rep.State, rep.Result, rep.Message);
     }
 
@@ -51,7 +56,8 @@ sealed class Bench : IDisposable
     {
         Dxif.ClosePort();
         Device?.Dispose();
-        socat.Kill();
+        // SIGTERM, so that socat removes its links.
+        Process.Start("kill", socat.Id.ToString()).WaitForExit();
         socat.WaitForExit();
     }
 }
