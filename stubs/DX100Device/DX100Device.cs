@@ -189,7 +189,7 @@ public class DX100Device : IDisposable
         try
         {
             if (body == "RDIH" && numIn > 0)
-                payload = Inputs.ToString(numIn == 32 ? "X8" : "X4");
+                payload = numIn == 32 ? Inputs.ToString("X8") : (Inputs & 0xFFFF).ToString("X4");
             else if (body == "RDOH" && numOut > 0)
                 payload = Outputs.ToString(numOut == 16 ? "X4" : "X2");
             else if (body.StartsWith("WDOX") && numOut > 0)
