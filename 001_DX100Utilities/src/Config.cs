@@ -83,11 +83,10 @@ namespace DX100Utilities
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(AppSetting));
-                StreamReader file = new StreamReader(fname);
                 // Deserializing replaces the whole object, so fields missing from the XML take the
                 // AppSetting constructor defaults.
-                Setting = (AppSetting)serializer.Deserialize(file);
-                file.Close();
+                using (StreamReader file = new StreamReader(fname))
+                    Setting = (AppSetting)serializer.Deserialize(file);
                 return ("OK");
             }
             catch (SystemException e)
@@ -104,9 +103,8 @@ namespace DX100Utilities
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(AppSetting));
                 // StreamWriter overwrites any existing file at fname.
-                StreamWriter file = new StreamWriter(fname);
-                serializer.Serialize(file, Setting);
-                file.Close();
+                using (StreamWriter file = new StreamWriter(fname))
+                    serializer.Serialize(file, Setting);
                 return ("OK");
             }
             catch (SystemException e)

@@ -32,6 +32,7 @@ namespace DX100Utilities
                     Name = (String)Key.GetValue(Const[i]);
                     cmbItems.Add(Name);
                 }
+                Key.Close();
                 return ("OK");
             }
             catch (SystemException e )
@@ -88,6 +89,9 @@ namespace DX100Utilities
 
 
             SerialKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM");
+            // No active ports, so no device can match.
+            if (SerialKey == null)
+                return ("");
             SerialConst = SerialKey.GetValueNames();
 
             i = 0;

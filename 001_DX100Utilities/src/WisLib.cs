@@ -812,7 +812,7 @@ namespace DX100Utilities
 
             if (strIn == "")
             {
-                return "00000000";
+                return "0000000000000000";
             }
             bValue = BitConverter.GetBytes(Convert.ToDouble(strIn));
             if (alignment == Data_Alignment.LittleEndian)
@@ -1458,13 +1458,13 @@ namespace DX100Utilities
             string str;
 
             if (CountString(strIn, ":") != 2)
-                return "000000000000";
+                return "0000000000000000";
 
             if (CountString(strIn, "/") != 2)
-                return "000000000000";
+                return "0000000000000000";
 
             if (strIn.Substring(3, 1) != " ")
-                return "000000000000";
+                return "0000000000000000";
 
             sPos = 0;
             string day = DayStrToHex(strIn.Substring(0, 3));

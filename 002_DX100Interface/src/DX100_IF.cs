@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO.Ports;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Timers;
 
@@ -300,8 +301,12 @@ namespace DX100Interface
         /// reports a frame error, and with none a plain timeout. It then logs and calls
         /// comm.cbfRecv, the callback captured by the latest writePort.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void timSer_Tick(object sender, EventArgs e)
         {
+            // A tick behind a restarted timer, or after the reply was reported, reports nothing.
+            if (timSer.Enabled || ((rep.State != clsReport.enmState.SendingCommand) && (rep.State != clsReport.enmState.ReceivingData)))
+                return;
             String strDate = DateTime.Now.ToShortDateString();
             String strTime = DateTime.Now.ToLongTimeString();
             String strlog = "RX:TMO: ";
@@ -337,6 +342,7 @@ namespace DX100Interface
         /// timeout, the frame is just counted and an empty entry is logged. The callback runs in
         /// every case, exceptions included.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ReceiveData()
         {
             String strDate = DateTime.Now.ToShortDateString();

@@ -78,7 +78,7 @@ public class WisLibTests
         Assert.Equal("12:34:56 24/12/31", HexStrToTIME6("38220C180C1F"));
         Assert.Equal("38220C01180CE807", TIME8ToHex("Mon 12:34:56 24/12/2024"));
         Assert.Equal("Mon 12:34:56 24/12/2024", HexStrToTIME8("38220C01180CE807"));
-        Assert.Equal(new[] { "00000000", "000000000000", "00000000", "00000000", "00000000", "000000000000", "000000000000" },
+        Assert.Equal(new[] { "00000000", "000000000000", "00000000", "00000000", "00000000", "000000000000", "0000000000000000" },
             new[] { IPV4ToHex("192.168.1"), MACToHex("00-1A-2B"), TIMEToHex("12:34"), DATEToHex("24/12"), TIME4ToHex("12:34:56"),
                 TIME6ToHex("12:34:56 24/12"), TIME8ToHex("Monday 12:34:56 24/12/2024") });
     }
@@ -88,6 +88,7 @@ public class WisLibTests
     {
         Assert.Equal(new[] { 1, 2, 3, '-' }, GetVersion("1.2.3"));
         Assert.Equal(new[] { 1, 2, 3, 'D' }, GetVersion("D1.2.3"));
+        Assert.Equal(new[] { 1, 2, 3, 'D' }, GetVersion("1.2.3D"));
         Assert.Equal(new[] { 0, 0, 0, '-' }, GetVersion("123"));
         int[] fw = { 1, 2, 3, 'D' };
         Assert.Equal(new[] { 0, 1, -1, 1, -1, 1, -1, 0 },
