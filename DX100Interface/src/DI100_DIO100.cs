@@ -399,7 +399,7 @@ namespace DX100Interface
         /// <summary>
         /// Pending hold times from WriteMode, copied into ht_do only when the write succeeds.
         /// </summary>
-        int[] tmp = new int[NUM_DO];
+        int[] pending_ht = new int[NUM_DO];
 
         private void SetDI(uint val)
         {
@@ -887,7 +887,7 @@ namespace DX100Interface
             buf[1] = (byte)((mode >> 8) & 0xff);
             for (int i = 0, j = 2; i < NUM_DO; i++)
             {
-                tmp[i] = val[i];
+                pending_ht[i] = val[i];
                 buf[j++] = val[i]; buf[j++] = 0;   // Constrain reserved data to 0x00
             }
             // wdo_val is reused here for the mode bitmask, which is applied once the write
@@ -939,7 +939,7 @@ namespace DX100Interface
             if (rep.State == clsReport.enmState.Complete)
             {
                 SetDOMode(wdo_val);
-                for (int i = 0; i < NUM_DO; i++) ht_do[i] = tmp[i];
+                for (int i = 0; i < NUM_DO; i++) ht_do[i] = pending_ht[i];
             }
             // Callback from master routine!
             if (cbfResp != null)

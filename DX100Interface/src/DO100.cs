@@ -4,8 +4,8 @@
  * installs its own private CBF_ handler on dxif. It then builds a Modbus RTU, Modbus ASCII or text
  * frame according to dxif.comm.protocol and sends it with writePort. When dxif reports back, the
  * matching handler either decodes dxif.comm.iDat or commits the pending value kept in wdo_ch,
- * wdo_val or tmp, and then forwards the report to cbfResp. cbfResp, the pending fields and the
- * receive handler are shared, so only one request may be in flight at a time, and a second call
+ * wdo_val or pending_ht, and then forwards the report to cbfResp. cbfResp, the pending fields and
+ * the receive handler are shared, so only one request may be in flight at a time, and a second call
  * before the first reply replaces the handler.
  */
 using System;
@@ -106,7 +106,7 @@ namespace DX100Interface
         /// <summary>
         /// Hold times sent by WriteMode, which CBF_WriteMode copies into ht_do on success.
         /// </summary>
-        private int[] tmp = new int[NUM_DO];
+        private int[] pending_ht = new int[NUM_DO];
         private uint _do_mode;
         /// <summary>
         /// Leaves dxif null, so the Read and Write methods need an instance made with the DX100_IF
@@ -467,12 +467,12 @@ namespace DX100Interface
             buffer[1] = (byte)((mode & 0xFF00) >> 8);
             for (int i = 0,j=2; i < NUM_DO; i++)
             {
-                tmp[i] = val[i];
+                pending_ht[i] = val[i];
                 buffer[j++] = val[i];//lower use
                 buffer[j++] = 0;//upper used
             }
-            // The new mask, together with tmp, is committed by CBF_WriteMode only after a Complete
-            // reply.
+            // The new mask, together with pending_ht, is committed by CBF_WriteMode only after a
+            // Complete reply.
             wdo_val = (uint)mode;
             //verified reponse function 
             cbfResp = cbf;
@@ -511,7 +511,7 @@ namespace DX100Interface
             if (report.State == clsReport.enmState.Complete)
             {
                 SetDOMode(wdo_val);
-                for (int i = 0; i < NUM_DO; i++) ht_do[i] = tmp[i];
+                for (int i = 0; i < NUM_DO; i++) ht_do[i] = pending_ht[i];
             } 
             if (cbfResp != null) cbfResp(report);
         }

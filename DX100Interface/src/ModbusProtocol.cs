@@ -471,7 +471,7 @@ namespace DX100Interface
         /// </summary>
         public byte[] packModbusASCII(MODBUS_FRAME mframe)
         {
-            int temp, n;
+            int idx, n;
             byte[] retBuf = null;
 
             if (mframe == null)
@@ -484,23 +484,23 @@ namespace DX100Interface
 
             // One for ':', two per byte, two for the LRC, and two for CR LF.
             byte[] pBuff = new byte[1 + retBuf.Length * 2 + 2 + 2];
-            temp = 0;
+            idx = 0;
             mframe.checkSum = 0;
-            pBuff[temp++] = (byte)':';
+            pBuff[idx++] = (byte)':';
             for (n = 0; n < retBuf.Length; n++)
             {
-                pBuff[temp++] = _HEX_ASCII((byte)(retBuf[n] >> 4));
-                pBuff[temp++] = _HEX_ASCII((byte)(retBuf[n] & 0x0f));
+                pBuff[idx++] = _HEX_ASCII((byte)(retBuf[n] >> 4));
+                pBuff[idx++] = _HEX_ASCII((byte)(retBuf[n] & 0x0f));
                 mframe.checkSum += retBuf[n];
             }
             // The LRC is the two's complement of the byte sum. For a sum of 0x0E this gives 0xF2,
             // so the frame is ":01030000000AF2\r\n".
             mframe.checkSum = (~mframe.checkSum) + 1;
             mframe.checkSum &= 0xff;
-            pBuff[temp++] = _HEX_ASCII((byte)(mframe.checkSum >> 4));
-            pBuff[temp++] = _HEX_ASCII((byte)(mframe.checkSum & 0x0f));
-            pBuff[temp++] = (int)'\r';
-            pBuff[temp++] = (int)'\n';
+            pBuff[idx++] = _HEX_ASCII((byte)(mframe.checkSum >> 4));
+            pBuff[idx++] = _HEX_ASCII((byte)(mframe.checkSum & 0x0f));
+            pBuff[idx++] = (int)'\r';
+            pBuff[idx++] = (int)'\n';
 
             // All three buffers are cleared after packing, so snd_data must be set again before
             // this frame is packed for another multi-write.

@@ -20,16 +20,16 @@ namespace DX100Utilities
                 // NullReferenceException, which the SystemException handler reports as the
                 // message.
                 Key = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM");
-                String[] Const;                 
+                String[] ValueNames;                 
                 String Name;
 		        Int32 i;
                 Int32 j = Key.ValueCount;
 
-                Const = new string[j];
-                Const = Key.GetValueNames();
+                ValueNames = new string[j];
+                ValueNames = Key.GetValueNames();
                 for(i=0; i < j; i++)
 			    {
-                    Name = (String)Key.GetValue(Const[i]);
+                    Name = (String)Key.GetValue(ValueNames[i]);
                     cmbItems.Add(Name);
                 }
                 Key.Close();
@@ -57,8 +57,8 @@ namespace DX100Utilities
             RegistryKey SerialKey;
             String[] Sub;
             String[] TmpSub = null;
-            String[] SerialConst;
-            String[] FileSub = null;
+            String[] SerialValueNames;
+            String[] ActiveSub = null;
             String Name;
 
 	        // This method has no exception handling; a missing key gives a null Key and the next
@@ -92,7 +92,7 @@ namespace DX100Utilities
             // No active ports, so no device can match.
             if (SerialKey == null)
                 return ("");
-            SerialConst = SerialKey.GetValueNames();
+            SerialValueNames = SerialKey.GetValueNames();
 
             i = 0;
             int n = 0;
@@ -110,10 +110,10 @@ namespace DX100Utilities
                         // skipped.
                         for (j = 0; j < SerialKey.ValueCount; j++)
                         {
-                            if (Name == (String)SerialKey.GetValue(SerialConst[j]))
+                            if (Name == (String)SerialKey.GetValue(SerialValueNames[j]))
                             {
-                                Array.Resize(ref FileSub, n + 1);
-                                FileSub[n++] = TmpSub[i];
+                                Array.Resize(ref ActiveSub, n + 1);
+                                ActiveSub[n++] = TmpSub[i];
                             }
                         }
                     }
@@ -123,7 +123,7 @@ namespace DX100Utilities
 
             if (n == 1)
             {
-                SubKey = Key.OpenSubKey(FileSub[0]);
+                SubKey = Key.OpenSubKey(ActiveSub[0]);
                 SubKey = SubKey.OpenSubKey("Device Parameters");
 
                 Name = (String)SubKey.GetValue("PortName");
@@ -135,7 +135,7 @@ namespace DX100Utilities
                 i = 0;
                 for (; i < n; i++)
                 {
-                    SubKey = Key.OpenSubKey(FileSub[i]);
+                    SubKey = Key.OpenSubKey(ActiveSub[i]);
                     SubKey = SubKey.OpenSubKey("Device Parameters");
                     Comm[i] = (String)SubKey.GetValue("PortName");
                 }

@@ -250,13 +250,13 @@ namespace DX100Utilities
                 if (d_pos != -1)
                     version[3] = 'D';
 
-                string[] splityy = strVer.Replace("D", "").Split('.');
+                string[] parts = strVer.Replace("D", "").Split('.');
 
                 // One part is read per dot plus one. More than three dots would write past the
                 // four-slot array, and each part must parse as Int16.
                 for (int i = 0; i < dot_cnt + 1; i++)
                 {
-                    version[i] = Convert.ToInt16(splityy[i]);
+                    version[i] = Convert.ToInt16(parts[i]);
                 }
             }
             return version;
