@@ -218,15 +218,15 @@ namespace DX100Interface
             dxif.SetReceiveCBF(new DX100_IF.CallBackFunc(CBF_ReadDO));
             switch (dxif.comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.READ_COIL, 0, NUM_DO);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.READ_COIL, 0, NUM_DO);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     // The slave ID goes out as two uppercase hex digits, so 10 becomes "0A".
                     dxif.comm.txDat = System.Text.Encoding.ASCII.GetBytes(ZaldedorProtocol.zaldedorPack(sID.ToString("X2"), "RDOH", "", false));
                     break;
@@ -251,18 +251,18 @@ namespace DX100Interface
                 string str;
                 switch (dxif.comm.protocol)
                 {
-                    case 0:
-                    case 1:
+                    case CommStruct.RTU:
+                    case CommStruct.ASCII:
                         // Reads the two coil bytes as a host-order 16-bit value. Assigning
                         // do_val also refreshes do_arr.
                         ux = BitConverter.ToUInt16(dxif.comm.iDat, 0);
                         do_val = ux;
                         break;
-                    case 2:
+                    case CommStruct.ZALDEDOR:
                         str = System.Text.Encoding.ASCII.GetString(dxif.comm.iDat);
-                        // Parses the text reply as hex, with NUM_DO serving as radix 16. For
-                        // example, "00A5" gives 0x00A5, which turns on channels 0, 2, 5 and 7.
-                        SetDO(Convert.ToUInt16(str, NUM_DO));
+                        // Parses the text reply as hex. For example, "00A5" gives 0x00A5, which
+                        // turns on channels 0, 2, 5 and 7.
+                        SetDO(Convert.ToUInt16(str, 16));
                         break;
                 }
             }
@@ -291,15 +291,15 @@ namespace DX100Interface
             dxif.SetReceiveCBF(new DX100_IF.CallBackFunc(CBF_WriteDOs));
             switch (dxif.comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, NUM_DO, buffer);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_MULTI_COIL, 0, NUM_DO, buffer);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     dxif.comm.txDat = System.Text.Encoding.ASCII.GetBytes(ZaldedorProtocol.zaldedorPack(sID.ToString("X2"), "WDOX", "FFFF," + hex.ToString("X4"), false));
                     break;
                 default:
@@ -336,15 +336,15 @@ namespace DX100Interface
             dxif.SetReceiveCBF(new DX100_IF.CallBackFunc(CBF_WriteDO));
             switch (dxif.comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_COIL, ch, val);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.FORCE_COIL, ch, val);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     // Text mode sends a mask with only bit ch set, followed by the new value under
                     // that mask. Channel 3 on gives "0008,0008", and off gives "0008,0000".
                     int filter = 1;
@@ -384,15 +384,15 @@ namespace DX100Interface
             dxif.SetReceiveCBF(new DX100_IF.CallBackFunc(CBF_ReadMode));
             switch (dxif.comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.READ_HOLDING, 0, 17);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.READ_HOLDING, 0, 17);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     dxif.comm.txDat = System.Text.Encoding.ASCII.GetBytes(ZaldedorProtocol.zaldedorPack(sID.ToString("X2"), "REE", "00000022", false));
                     break;
                 default:
@@ -410,8 +410,8 @@ namespace DX100Interface
                 string str;
                 switch (dxif.comm.protocol)
                 {
-                    case 0:
-                    case 1:
+                    case CommStruct.RTU:
+                    case CommStruct.ASCII:
                         // The 34 bytes are 17 registers. Bytes 0-1 are the mode mask, and then two
                         // bytes per channel give its hold time, read as signed 16-bit in host byte
                         // order. Any other length turns the report into an Error, which is still
@@ -430,7 +430,7 @@ namespace DX100Interface
                         }
                         else report.State = clsReport.enmState.Error;
                         break;
-                    case 2:
+                    case CommStruct.ZALDEDOR:
                         str = System.Text.Encoding.ASCII.GetString(dxif.comm.iDat);
                         // The text reply must be exactly 70 characters. The first 4 hex digits are
                         // the mode mask, and channel i's hold time is the 4 digits starting at
@@ -479,15 +479,15 @@ namespace DX100Interface
             dxif.SetReceiveCBF(new DX100_IF.CallBackFunc(CBF_WriteMode));
             switch (dxif.comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.PRESET_MULTIPLE_REGISTER, 0, 17, buffer);
                     dxif.comm.txDat = mdp.packModbusRTU(dxif.mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     dxif.mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, sID, ModbusProtocol.MODBUS_FUNCTION.PRESET_MULTIPLE_REGISTER, 0, 17, buffer);
                     dxif.comm.txDat = mdp.packModbusASCII(dxif.mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     // The text data is the mode as 4 hex digits followed by val converted by
                     // byteArr2hex with width 4, placed after the same fixed prefix that ReadMode
                     // uses.

@@ -58,7 +58,7 @@ namespace DX100Interface
             {
                 port = "";
                 baud = 57600;
-                protocol = 2;
+                protocol = CommStruct.ZALDEDOR;
                 timeout = 3000;
                 sID = 0;
                 mtu = 512;
@@ -176,12 +176,12 @@ namespace DX100Interface
             RTU_TIMEOUT = (int)((1.0 / ((double)baudrate / 10.0) * 3.5 * 1000) + 1.0);
             switch (protocol)
             {
-                case 0: comm.endbyte_array = null; break;
-                case 1: comm.endbyte_array = new byte[2];
+                case CommStruct.RTU: comm.endbyte_array = null; break;
+                case CommStruct.ASCII: comm.endbyte_array = new byte[2];
                     comm.endbyte_array[0] = Convert.ToByte('\r');
                     comm.endbyte_array[1] = Convert.ToByte('\n');
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     comm.endbyte_array = new byte[1];
                     comm.endbyte_array[0] = Convert.ToByte('\r');
                     break;
@@ -210,13 +210,13 @@ namespace DX100Interface
             RTU_TIMEOUT = (int)((1.0 / ((double)baudrate / 10.0) * 3.5 * 1000) + 1.0);
             switch (protocol)
             {
-                case 0: comm.endbyte_array = null; break;
-                case 1:
+                case CommStruct.RTU: comm.endbyte_array = null; break;
+                case CommStruct.ASCII:
                     comm.endbyte_array = new byte[2];
                     comm.endbyte_array[0] = Convert.ToByte('\r');
                     comm.endbyte_array[1] = Convert.ToByte('\n');
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     comm.endbyte_array = new byte[1];
                     comm.endbyte_array[0] = Convert.ToByte('\r');
                     break;
@@ -265,7 +265,7 @@ namespace DX100Interface
   
             // RTU has no terminator, so every chunk restarts timRTU. The frame counts as complete
             // once no byte has arrived for that interval.
-            if (comm.protocol == 0)
+            if (comm.protocol == CommStruct.RTU)
             {
                 timRTU.Stop();
                 timRTU.Start();
@@ -316,7 +316,7 @@ namespace DX100Interface
                 rep.FrameError();
                 strlog += rep.Message;
                 // The byte count is added to the log only in ASCII and text modes.
-                if(comm.protocol != 0)//ASCII or NORMAL
+                if(comm.protocol != CommStruct.RTU)//ASCII or NORMAL
                     strlog += " | IN " + comm.rxDat.Length + " Bytes\r\n";
             }
             else
@@ -365,15 +365,15 @@ namespace DX100Interface
 	                rep.rcvCnt++;
 	                switch (comm.protocol)
 	                {
-	                    case 0:
+	                    case CommStruct.RTU:
 	                        strlog = "RX: " + bFunc.byteArr2hex(comm.rxDat, 2) + "\r\n";
                             modbus.unpackModbusRTU(ref mfra, comm.rxDat);
 	                        break;
-	                    case 1:
+	                    case CommStruct.ASCII:
 	                        strlog = "RX: " + Encoding.ASCII.GetString(comm.rxDat);
                             modbus.unpackModbusASCII(ref mfra, comm.rxDat);
 	                        break;
-	                    case 2:
+	                    case CommStruct.ZALDEDOR:
                             // Register replies, flagged by ReadRegCmd and WriteRegCmd, go through
                             // zaldedorGetData, and its return code picks the result. 0x55 gives Ok,
                             // 0x80 Error, -1 a frame error and 0 a checksum failure. Any other
@@ -418,12 +418,12 @@ namespace DX100Interface
 	                        break;
 	                }
 	                //MODUBS Protocol part
-                    if (comm.protocol == 0 || comm.protocol == 1)
+                    if (comm.protocol == CommStruct.RTU || comm.protocol == CommStruct.ASCII)
                     {
 	                    // mfra was built for the request and is filled in by unpack. A non-zero
 	                    // err marks a malformed frame, and a function code of 0x80 or more is a
 	                    // Modbus exception reply whose code goes into the message.
-	                    if ((int)mfra.err != 0)
+	                    if (mfra.err != ModbusProtocol.MODBUS_FRAME_ERR.NO_ERROR)
 	                    {
 	                        rep.errCnt++;
 	                        rep.NegResp("Invalid Response : Modbus Frame Error");
@@ -473,11 +473,11 @@ namespace DX100Interface
                 strDate = DateTime.Now.ToShortDateString();
                 strTime = DateTime.Now.ToLongTimeString();
                 strlog = "TX: ";
-                if (comm.protocol == 0)
+                if (comm.protocol == CommStruct.RTU)
                 {
                     strlog += bFunc.byteArr2hex(comm.txDat,2) + "\r\n";
                 }
-                else if(comm.protocol == 1)
+                else if(comm.protocol == CommStruct.ASCII)
                 {
                     strlog += Encoding.ASCII.GetString(comm.txDat);
                 }
@@ -527,15 +527,15 @@ namespace DX100Interface
         {
             switch (comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, SlaveID, ModbusProtocol.MODBUS_FUNCTION.READ_HOLDING, startAddr, num);
                     comm.txDat = modbus.packModbusRTU(mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, SlaveID, ModbusProtocol.MODBUS_FUNCTION.READ_HOLDING, startAddr, num);
                     comm.txDat = modbus.packModbusASCII(mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     comm.txDat = System.Text.Encoding.ASCII.GetBytes(ZaldedorProtocol.zaldedorPack(SlaveID.ToString("X2"), "RREG", startAddr.ToString("X4") + num.ToString("X4"), false));
                     break;
                 default:
@@ -555,15 +555,15 @@ namespace DX100Interface
         {
             switch (comm.protocol)
             {
-                case 0:
+                case CommStruct.RTU:
                     mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, SlaveID, ModbusProtocol.MODBUS_FUNCTION.PRESET_MULTIPLE_REGISTER, startAddr, num, obuf);
                     comm.txDat = modbus.packModbusRTU(mfra);
                     break;
-                case 1:
+                case CommStruct.ASCII:
                     mfra = new ModbusProtocol.MODBUS_FRAME(ModbusProtocol.MODBUS_OP_MODE.SLAVE, SlaveID, ModbusProtocol.MODBUS_FUNCTION.PRESET_MULTIPLE_REGISTER, startAddr, num, obuf);
                     comm.txDat = modbus.packModbusASCII(mfra);
                     break;
-                case 2:
+                case CommStruct.ZALDEDOR:
                     //last parameter is data block which converted from received data (ASCII)
                     string str = System.Text.Encoding.ASCII.GetString(obuf);
                     comm.txDat = System.Text.Encoding.ASCII.GetBytes(ZaldedorProtocol.zaldedorPack(SlaveID.ToString("X2"), "WREG", startAddr.ToString("X4") + num.ToString("X4") + str, true));
