@@ -276,7 +276,6 @@ namespace DX100Interface
 
             if (rep.State == clsReport.enmState.Complete)
             {
-                uint v;
                 String res;
                 switch (dxif.comm.protocol)
                 {
@@ -284,8 +283,7 @@ namespace DX100Interface
                     case CommStruct.ASCII:
                         // Reads the first four bytes of iDat as one 32-bit value in machine byte
                         // order, so the reply must hold at least four bytes.
-                        v = BitConverter.ToUInt32(dxif.comm.iDat, 0);
-                        SetDI(v);
+                        SetDI(BitConverter.ToUInt32(dxif.comm.iDat, 0));
                         break;
                     case CommStruct.ZALDEDOR:
                         // The reply text is parsed as hex; "0000000F" gives 15, which turns on
@@ -616,14 +614,13 @@ namespace DX100Interface
             {
                 if (dxif.comm.protocol == CommStruct.RTU || dxif.comm.protocol == CommStruct.ASCII)
                 {
-                    uint v = BitConverter.ToUInt16(dxif.comm.iDat, 0);
-                    SetDI(v);
+                    SetDI(BitConverter.ToUInt16(dxif.comm.iDat, 0));
                 }
                 else if (dxif.comm.protocol == CommStruct.ZALDEDOR)
                 {
                     String res;
                     res = Encoding.ASCII.GetString(dxif.comm.iDat);
-                    SetDI((uint)Convert.ToUInt16(res, 16));
+                    SetDI(Convert.ToUInt16(res, 16));
                 }
             }
         }
@@ -637,14 +634,13 @@ namespace DX100Interface
                 if (dxif.comm.protocol == CommStruct.RTU || dxif.comm.protocol == CommStruct.ASCII)
                 {
                     // Eight coils fit in the first byte, with bit 0 as DO0.
-                    uint v = dxif.comm.iDat[0];
-                    SetDO(v);
+                    SetDO(dxif.comm.iDat[0]);
                 }
                 else if (dxif.comm.protocol == CommStruct.ZALDEDOR)
                 {
                     String res;
                     res = Encoding.ASCII.GetString(dxif.comm.iDat);
-                    SetDO((uint)Convert.ToUInt16(res, 16));
+                    SetDO(Convert.ToUInt16(res, 16));
                 }
             }
         }

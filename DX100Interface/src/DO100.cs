@@ -247,7 +247,6 @@ namespace DX100Interface
             clsReport report = (clsReport)par1;
             if (report.State == clsReport.enmState.Complete)
             {
-                uint ux;
                 string str;
                 switch (dxif.comm.protocol)
                 {
@@ -255,8 +254,7 @@ namespace DX100Interface
                     case CommStruct.ASCII:
                         // Reads the two coil bytes as a host-order 16-bit value. Assigning
                         // do_val also refreshes do_arr.
-                        ux = BitConverter.ToUInt16(dxif.comm.iDat, 0);
-                        do_val = ux;
+                        do_val = BitConverter.ToUInt16(dxif.comm.iDat, 0);
                         break;
                     case CommStruct.ZALDEDOR:
                         str = System.Text.Encoding.ASCII.GetString(dxif.comm.iDat);

@@ -173,7 +173,7 @@ namespace DX100Interface
             comm.timeout = timeout;
             // Computes 3.5 character times in ms at 10 bits per character, plus 1, truncated. At
             // 9600 baud that is 1000/960*3.5+1 = 4.6, so 4.
-            RTU_TIMEOUT = (int)((1.0 / ((double)baudrate / 10.0) * 3.5 * 1000) + 1.0);
+            RTU_TIMEOUT = (int)((1.0 / (baudrate / 10.0) * 3.5 * 1000) + 1.0);
             switch (protocol)
             {
                 case CommStruct.RTU: comm.endbyte_array = null; break;
@@ -207,7 +207,7 @@ namespace DX100Interface
             comm.stopbits = stop;
             comm.protocol = protocol;
             comm.timeout = timeout;
-            RTU_TIMEOUT = (int)((1.0 / ((double)baudrate / 10.0) * 3.5 * 1000) + 1.0);
+            RTU_TIMEOUT = (int)((1.0 / (baudrate / 10.0) * 3.5 * 1000) + 1.0);
             switch (protocol)
             {
                 case CommStruct.RTU: comm.endbyte_array = null; break;

@@ -304,9 +304,9 @@ namespace DX100Interface
             ushort temp;
             // These three steps amount to XORing x into the low byte while the high byte stays
             // unchanged.
-            temp = (ushort)(crc16 ^ (int)x);
+            temp = (ushort)(crc16 ^ x);
             crc16 &= 0xff00;
-            crc16 |= (int)temp;
+            crc16 |= temp;
             temp = 0;
             for (; temp < 8; temp++)
             {
@@ -426,11 +426,11 @@ namespace DX100Interface
             else
             {
                 len = inBuff.Length - 2;
-                if (inBuff[0] != (int)':')
+                if (inBuff[0] != ':')
                     mframe.err = MODBUS_FRAME_ERR.FRAME_ERROR;
-                else if (inBuff[len] != (int)'\r')
+                else if (inBuff[len] != '\r')
                     mframe.err = MODBUS_FRAME_ERR.FRAME_ERROR;
-                else if (inBuff[len + 1] != (int)'\n')
+                else if (inBuff[len + 1] != '\n')
                     mframe.err = MODBUS_FRAME_ERR.FRAME_ERROR;
                 else
                 {
@@ -489,16 +489,16 @@ namespace DX100Interface
             pBuff[idx++] = (byte)':';
             for (n = 0; n < retBuf.Length; n++)
             {
-                pBuff[idx++] = _HEX_ASCII((byte)(retBuf[n] >> 4));
-                pBuff[idx++] = _HEX_ASCII((byte)(retBuf[n] & 0x0f));
+                pBuff[idx++] = _HEX_ASCII(retBuf[n] >> 4);
+                pBuff[idx++] = _HEX_ASCII(retBuf[n] & 0x0f);
                 mframe.checkSum += retBuf[n];
             }
             // The LRC is the two's complement of the byte sum. For a sum of 0x0E this gives 0xF2,
             // so the frame is ":01030000000AF2\r\n".
             mframe.checkSum = (~mframe.checkSum) + 1;
             mframe.checkSum &= 0xff;
-            pBuff[idx++] = _HEX_ASCII((byte)(mframe.checkSum >> 4));
-            pBuff[idx++] = _HEX_ASCII((byte)(mframe.checkSum & 0x0f));
+            pBuff[idx++] = _HEX_ASCII(mframe.checkSum >> 4);
+            pBuff[idx++] = _HEX_ASCII(mframe.checkSum & 0x0f);
             pBuff[idx++] = (int)'\r';
             pBuff[idx++] = (int)'\n';
 

@@ -25,7 +25,6 @@ namespace DX100Utilities
 		        Int32 i;
                 Int32 j = Key.ValueCount;
 
-                ValueNames = new string[j];
                 ValueNames = Key.GetValueNames();
                 for(i=0; i < j; i++)
 			    {

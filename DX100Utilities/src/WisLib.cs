@@ -578,34 +578,34 @@ namespace DX100Utilities
             switch (szOfInt)
             {
                 case 1:
-                    hexstr = ((UInt16)(intx & 0xFF)).ToString("X2");
+                    hexstr = (intx & 0xFF).ToString("X2");
                     break;
                 case 2:
                     if (alignment == Data_Alignment.LittleEndian)
                     {
-                        hexstr = ((UInt16)(intx & 0xFF)).ToString("X2");
-                        hexstr += ((UInt16)((intx >> 8) & 0xFF)).ToString("X2");
+                        hexstr = (intx & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 8) & 0xFF).ToString("X2");
                     }
                     else
                     {
-                        hexstr = ((UInt16)((intx >> 8) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt16)(intx & 0xFF)).ToString("X2");
+                        hexstr = ((intx >> 8) & 0xFF).ToString("X2");
+                        hexstr += (intx & 0xFF).ToString("X2");
                     }
                     break;
                 case 4:
                     if (alignment == Data_Alignment.LittleEndian)
                     {
-                        hexstr = ((UInt32)((intx) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 8) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 16) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 24) & 0xFF)).ToString("X2");
+                        hexstr = (intx & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 8) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 16) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 24) & 0xFF).ToString("X2");
                     }
                     else
                     {
-                        hexstr = ((UInt32)((intx >> 24) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 16) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 8) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)(intx & 0xFF)).ToString("X2");
+                        hexstr = ((intx >> 24) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 16) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 8) & 0xFF).ToString("X2");
+                        hexstr += (intx & 0xFF).ToString("X2");
                     }
                     break;
                 default:
@@ -635,28 +635,28 @@ namespace DX100Utilities
                 case 4:
                     if (alignment == Data_Alignment.LittleEndian)
                     {
-                        hexstr = ((UInt32)((intx) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 8) & 0xFF)).ToString("X2");
+                        hexstr = (intx & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 8) & 0xFF).ToString("X2");
                     }
                     else
                     {
                         // Big-endian output also uses a minimum width, so it can be longer than
                         // szOfHex for out-of-range or negative values. The little-endian branch
                         // always gives exactly szOfHex digits.
-                        hexstr = int.Parse(strInt).ToString("X4");
+                        hexstr = intx.ToString("X4");
                     }
                     break;
                 case 8:
                     if (alignment == Data_Alignment.LittleEndian)
                     {
-                        hexstr = ((UInt32)((intx) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 8) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 16) & 0xFF)).ToString("X2");
-                        hexstr += ((UInt32)((intx >> 24) & 0xFF)).ToString("X2");
+                        hexstr = (intx & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 8) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 16) & 0xFF).ToString("X2");
+                        hexstr += ((intx >> 24) & 0xFF).ToString("X2");
                     }
                     else
                     {
-                        hexstr = int.Parse(strInt).ToString("X8");
+                        hexstr = intx.ToString("X8");
                     }
                     break;
                 default:
@@ -772,7 +772,7 @@ namespace DX100Utilities
         /// <returns></returns>
         public static string FloatToHexStr(string strIn, Data_Alignment alignment = Data_Alignment.LittleEndian)
         {
-            byte[] bValue = new byte[4];
+            byte[] bValue;
             string strOut;
 
             if (strIn == "")
@@ -807,7 +807,7 @@ namespace DX100Utilities
         /// <returns></returns>
         public static string DoubleToHexStr(string strIn, Data_Alignment alignment = Data_Alignment.LittleEndian)
         {
-            byte[] bValue = new byte[8];
+            byte[] bValue;
             string strOut;
 
             if (strIn == "")
@@ -1176,12 +1176,12 @@ namespace DX100Utilities
             if (dat == 0xFFFFFFFF)
                 return "";
 
-            retStr = ((UInt32)((dat >> 12) & 31)).ToString("D2") + ":";
-            retStr += ((UInt32)((dat >> 6) & 63)).ToString("D2") + ":";
-            retStr += ((UInt32)((dat) & 63)).ToString("D2") + " ";
-            retStr += ((UInt32)((dat >> 17) & 31)).ToString("D2") + "/";
-            retStr += ((UInt32)((dat >> 22) & 15)).ToString("D2") + "/";
-            retStr += ((UInt32)((dat >> 26) & 63)).ToString("D2");
+            retStr = ((dat >> 12) & 31).ToString("D2") + ":";
+            retStr += ((dat >> 6) & 63).ToString("D2") + ":";
+            retStr += (dat & 63).ToString("D2") + " ";
+            retStr += ((dat >> 17) & 31).ToString("D2") + "/";
+            retStr += ((dat >> 22) & 15).ToString("D2") + "/";
+            retStr += ((dat >> 26) & 63).ToString("D2");
 
             return retStr;
         }
